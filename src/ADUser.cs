@@ -1,0 +1,102 @@
+using System.DirectoryServices;
+using System.Runtime.Serialization;
+
+
+
+namespace ActiveDirectory
+{
+    [DataContract]
+    public class ADUser : ADEntity
+    {
+        [DataMember]
+        public string SAMAccountName { get; set; }
+        [DataMember]
+        public string TelephoneNumber { get; set; }
+        [DataMember]
+        public string Email { get; set; }
+        [DataMember]
+        public string PwdLastSet { get; set; }
+        [DataMember]
+        public string WhenCreated { get; set; }
+        [DataMember]
+        public string BadPwdCount { get; set; }
+        [DataMember]
+        public string DisplayName { get; set; }
+        [DataMember]
+        public string LastLogon { get; set; }
+        [DataMember]
+        public string SAMAccountType { get; set; }
+        [DataMember]
+        public string CountryCode { get; set; }
+        [DataMember]
+        public string ObjectGuid { get; set; }
+        [DataMember]
+        public string USNChanged { get; set; }
+        [DataMember]
+        public string WhenChanged { get; set; }
+        [DataMember]
+        public string ObjectSID { get; set; }
+        [DataMember]
+        public string LogonCount { get; set; }
+        [DataMember]
+        public string BadPasswordTime { get; set; }
+        [DataMember]
+        public string AccountExpires { get; set; }
+        [DataMember]
+        public string PrimaryGroupId { get; set; }
+        [DataMember]
+        public string ObjectCategory { get; set; }
+        [DataMember]
+        public string UserPrincipalName { get; set; }
+        [DataMember]
+        public string UserAccountControl { get; set; }
+        [DataMember]
+        public string ObjectClass { get; set; }
+        [DataMember]
+        public string USNCreated { get; set; }
+        [DataMember]
+        public string ADSPath { get; set; }
+        [DataMember]
+        public string LastLogoff { get; set; }
+        [DataMember]
+        public string InstanceType { get; set; }
+        [DataMember]
+        public string CodePage { get; set; }
+        [DataMember]
+        public string UID { get; set; }
+
+        public ADUser() { }
+
+        public ADUser(SearchResult adSearchResult) : base(adSearchResult)
+        {
+            this.Name = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "givenname");
+            this.SAMAccountName = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "samaccountname");
+            this.CN = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "cn");
+            this.PwdLastSet = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "pwdlastset");
+            this.WhenCreated = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "whencreated");
+            this.BadPwdCount = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "badpwdcount");
+            this.DisplayName = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "displayname");
+            this.LastLogon = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "lastlogon");
+            this.SAMAccountType = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "samaccounttype");
+            this.CountryCode = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "countrycode");
+            this.ObjectGuid = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "objectguid");
+            this.USNChanged = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "usnchanged");
+            this.WhenChanged = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "whenchanged");
+            this.ObjectSID = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "objectsid");
+            this.LogonCount = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "logoncount");
+            this.BadPasswordTime = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "badpasswordtime");
+            this.AccountExpires = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "accountexpires");
+            this.PrimaryGroupId = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "primarygroupid");
+            this.ObjectCategory = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "objectcategory");
+            this.UserPrincipalName = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "userprincipalname");
+            this.UserAccountControl = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "useraccountcontrol");
+            this.DN = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "distinguishedname");
+            this.ObjectClass = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "objectclass");
+            this.USNCreated = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "usncreated");
+            this.ADSPath = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "adspath");
+            this.LastLogoff = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "lastlogoff");
+            this.InstanceType = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "instancetype");
+            this.CodePage = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "codepage");
+        }
+    }
+}
