@@ -12,7 +12,7 @@ namespace ActiveDirectory
             : base(x)
         {
             this.WhenCreated = ActiveDirectoryMethods.GetPropertyFromSearchResult(x, "whencreated");
-            this.OU = ActiveDirectoryMethods.GetPropertyFromSearchResult(x, "cn");
+            this.OU = ActiveDirectoryMethods.GetPropertyFromSearchResult(x, "ou");
         }
 
         [DataMember]
