@@ -1,5 +1,6 @@
 using DecisionsFramework;
 using System;
+using System.Collections.Generic;
 using System.DirectoryServices.AccountManagement;
 using System.Linq;
 using DecisionsFramework.Design.Flow;
@@ -52,7 +53,7 @@ namespace ActiveDirectory
                 
                 log.LogWarn("Trying to do an AD password reset for a user but no matching AD server could be found.");
 
-                return new ResultData("Failed");
+                return new ResultData("Failed", new Dictionary<string, object> { { "Error Message", error } });
             }
             
             return new ResultData("Done");
