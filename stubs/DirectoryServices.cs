@@ -145,8 +145,9 @@ namespace System.DirectoryServices
 
         public SearchResultCollection FindAll()
         {
+            List<string> propertiesToLoad = PropertiesToLoad.Cast<string>().ToList();
             return new SearchResultCollection(InMemoryDirectory.Search(SearchRoot.Bind().DN, SearchScope, Filter)
-                .Select(e => new SearchResult(SearchRoot.PathOf(e.DN), e, PropertiesToLoad.Cast<string>().ToList())).ToList());
+                .Select(e => new SearchResult(SearchRoot.PathOf(e.DN), e, propertiesToLoad)).ToList());
         }
 
         public SearchResult FindOne()
