@@ -15,7 +15,7 @@ namespace System.DirectoryServices
 
     public enum SearchScope { Base, OneLevel, Subtree }
 
-    // LDAP://host/DN, LDAP://host (the domain root) or LDAP://DN.
+    // LDAP://host/DN, LDAP://host or LDAP://DN.
     public class DirectoryEntry
     {
         private readonly string host, userName, password;
@@ -39,10 +39,16 @@ namespace System.DirectoryServices
             get { return new PropertyCollection(Bind(), changes); }
         }
 
+        // LDAP://host names the domain root.
+        private string DN
+        {
+            get { return dn ?? InMemoryDirectory.RootDN; }
+        }
+
         internal DirectoryObject Bind()
         {
             InMemoryDirectory.Bind(userName, password);
-            return InMemoryDirectory.Get(dn ?? InMemoryDirectory.RootDN);
+            return InMemoryDirectory.Get(DN);
         }
 
         internal string PathOf(string entryDn)
@@ -88,7 +94,7 @@ namespace System.DirectoryServices
 
         public static bool Exists(string path)
         {
-            return InMemoryDirectory.Find(new DirectoryEntry(path).dn) != null;
+            return InMemoryDirectory.Find(new DirectoryEntry(path).DN) != null;
         }
     }
 
