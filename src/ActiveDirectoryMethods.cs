@@ -22,9 +22,9 @@ namespace ActiveDirectory
                 Domain objDomain = Domain.GetDomain(objContext);
                 ldapDomain = objDomain.Name;
             }
-            catch (DirectoryServicesCOMException e)
+            catch (DirectoryServicesCOMException)
             {
-                ldapDomain = e.Message.ToString();
+                throw;
             }
             return ldapDomain;
         }

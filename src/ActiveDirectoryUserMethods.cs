@@ -17,7 +17,7 @@ namespace ActiveDirectory
                 uEntry.CommitChanges();
                 uEntry.Close();
             }
-            catch (DirectoryServicesCOMException) { }
+            catch (DirectoryServicesCOMException) { throw; }
         }
 
         public void Disable(string userDn)
@@ -30,7 +30,7 @@ namespace ActiveDirectory
                 uEntry.CommitChanges();
                 uEntry.Close();
             }
-            catch (DirectoryServicesCOMException) { }
+            catch (DirectoryServicesCOMException) { throw; }
         }
 
         public void Unlock(string userDn)
@@ -42,7 +42,7 @@ namespace ActiveDirectory
                 uEntry.CommitChanges();
                 uEntry.Close();
             }
-            catch (DirectoryServicesCOMException) { }
+            catch (DirectoryServicesCOMException) { throw; }
         }
 
         public void ResetPassword(string userDn, string password)

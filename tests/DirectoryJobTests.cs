@@ -70,7 +70,10 @@ namespace ActiveDirectory.Tests
             methods.Unlock(carol);
             Assert.Contains(ActiveDirectoryUserSteps.FindUserByProperty(Server, Admin, AdminPassword, "lockoutTime", "0"), u => u.SAMAccountName == "carol");
 
-            methods.Disable("LDAP://" + Server + "/CN=Nobody,CN=Users,DC=example,DC=com");
+            string nobody = "LDAP://" + Server + "/CN=Nobody,CN=Users,DC=example,DC=com";
+            Assert.Throws<DirectoryServicesCOMException>(() => methods.Disable(nobody));
+            Assert.Throws<DirectoryServicesCOMException>(() => methods.Enable(nobody));
+            Assert.Throws<DirectoryServicesCOMException>(() => methods.Unlock(nobody));
         }
 
         [Fact]
@@ -85,7 +88,7 @@ namespace ActiveDirectory.Tests
         public void NamesTheDomainItsForestAndItsControllers()
         {
             Assert.Equal("example.com", ActiveDirectoryMethods.FriendlyDomainToLdapDomain("EXAMPLE"));
-            Assert.NotEqual("example.com", ActiveDirectoryMethods.FriendlyDomainToLdapDomain("elsewhere.test"));
+            Assert.Throws<DirectoryServicesCOMException>(() => ActiveDirectoryMethods.FriendlyDomainToLdapDomain("elsewhere.test"));
             Assert.Equal(new object[] { "example.com" }, ActiveDirectoryMethods.EnumerateDomains().ToArray());
             Assert.EndsWith(".example.com", (string)Assert.Single(ActiveDirectoryMethods.EnumerateDomainControllers().ToArray()));
         }
