@@ -27,7 +27,7 @@ namespace ActiveDirectory
         public ADEntity(SearchResult adSearchResult)
         {
             this.Path = adSearchResult.Path;
-            this.DN = adSearchResult.Path;
+            this.DN = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "distinguishedname");
             this.Name = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "name");
             this.SN = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "sn");
         }

@@ -11,7 +11,7 @@ namespace ActiveDirectory.Tests
         public void ListsGroupsByName()
         {
             ADGroup[] groups = ActiveDirectorySteps.ListGroupsInActiveDirectory(Server, Admin, AdminPassword);
-            Assert.Contains(groups, g => g.Name == "Staff");
+            Assert.Contains(groups, g => g.Name == "Staff" && g.DN == "CN=Staff,CN=Users,DC=example,DC=com");
             Assert.DoesNotContain(groups, g => g.Name == "Admin");
         }
 
