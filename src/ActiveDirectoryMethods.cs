@@ -72,7 +72,7 @@ namespace ActiveDirectory
 
                 ds.SearchScope = SearchScope.Subtree;
 
-                SearchResultCollection resultsHolder = ds.FindAll();
+                using SearchResultCollection resultsHolder = ds.FindAll();
 
                 List<ADGroup> resultingADGroups = new List<ADGroup>();
 
@@ -96,7 +96,7 @@ namespace ActiveDirectory
 
                 ds.SearchScope = SearchScope.Subtree;
 
-                SearchResultCollection resultsHolder = ds.FindAll();
+                using SearchResultCollection resultsHolder = ds.FindAll();
 
                 foreach (SearchResult sr in resultsHolder)
                 {

@@ -23,8 +23,8 @@ namespace ActiveDirectory
 
         public static void CreateGroup(string serverIpOrDomain, string optionalContainer, string userName, string pwd, string newGroupName, bool isSecurityGroup, string description)
         {
-            PrincipalContext ctx = new PrincipalContext(ContextType.Domain, serverIpOrDomain, optionalContainer, userName, pwd);
-            GroupPrincipal group = new GroupPrincipal(ctx);
+            using PrincipalContext ctx = new PrincipalContext(ContextType.Domain, serverIpOrDomain, optionalContainer, userName, pwd);
+            using GroupPrincipal group = new GroupPrincipal(ctx);
 
             group.GroupScope = GroupScope.Local;
             group.Name = newGroupName;

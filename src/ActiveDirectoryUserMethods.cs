@@ -11,7 +11,7 @@ namespace ActiveDirectory
         {
             try
             {
-                DirectoryEntry uEntry = new DirectoryEntry(userDn);
+                using DirectoryEntry uEntry = new DirectoryEntry(userDn);
                 int val = (int)uEntry.Properties["userAccountControl"].Value;
                 uEntry.Properties["userAccountControl"].Value = val & ~0x2;
                 uEntry.CommitChanges();
@@ -24,7 +24,7 @@ namespace ActiveDirectory
         {
             try
             {
-                DirectoryEntry uEntry = new DirectoryEntry(userDn);
+                using DirectoryEntry uEntry = new DirectoryEntry(userDn);
                 int val = (int)uEntry.Properties["userAccountControl"].Value;
                 uEntry.Properties["userAccountControl"].Value = val | 0x2;
                 uEntry.CommitChanges();
@@ -37,7 +37,7 @@ namespace ActiveDirectory
         {
             try
             {
-                DirectoryEntry uEntry = new DirectoryEntry(userDn);
+                using DirectoryEntry uEntry = new DirectoryEntry(userDn);
                 uEntry.Properties["LockOutTime"].Value = 0;
                 uEntry.CommitChanges();
                 uEntry.Close();
@@ -47,7 +47,7 @@ namespace ActiveDirectory
 
         public void ResetPassword(string userDn, string password)
         {
-            DirectoryEntry uEntry = new DirectoryEntry(userDn);
+            using DirectoryEntry uEntry = new DirectoryEntry(userDn);
             uEntry.Invoke("SetPassword", new object[] { password });
             uEntry.Properties["LockOutTime"].Value = 0;//unlock the account
             uEntry.CommitChanges();
@@ -59,7 +59,8 @@ namespace ActiveDirectory
             List<ADUser> result = new List<ADUser>();
             searcher.Filter = string.Format("(&(objectCategory=person)(anr={0}))", EscapeFilterValue(userName));
             SetupSearcherPropertiesForUser(searcher);
-            foreach (SearchResult var in searcher.FindAll())
+            using SearchResultCollection results = searcher.FindAll();
+            foreach (SearchResult var in results)
                 result.Add(new ADUser(var));
             return result.ToArray();
         }
@@ -69,7 +70,8 @@ namespace ActiveDirectory
             List<ADUser> result = new List<ADUser>();
             searcher.Filter = string.Format("(&(objectCategory=person)({0}={1}))", propertyName, EscapeFilterValue(propertyValue));
             SetupSearcherPropertiesForUser(searcher);
-            foreach (SearchResult var in searcher.FindAll())
+            using SearchResultCollection results = searcher.FindAll();
+            foreach (SearchResult var in results)
                 result.Add(new ADUser(var));
             return result.ToArray();
         }
@@ -132,7 +134,8 @@ namespace ActiveDirectory
             List<ADUser> result = new List<ADUser>();
             searcher.Filter = "(objectCategory=user)";
             SetupSearcherPropertiesForUser(searcher);
-            foreach (SearchResult var in searcher.FindAll())
+            using SearchResultCollection results = searcher.FindAll();
+            foreach (SearchResult var in results)
                 result.Add(new ADUser(var));
             return result.ToArray();
         }

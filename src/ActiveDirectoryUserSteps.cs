@@ -51,8 +51,8 @@ namespace ActiveDirectory
 
         public static void CreateUser(string serverIpOrDomain, string optionalContainer, string userName, string pwd, ADUser newUser)
         {
-            PrincipalContext ctx = new PrincipalContext(ContextType.Domain, serverIpOrDomain, optionalContainer, userName, pwd);
-            UserPrincipal newUserP = new UserPrincipal(ctx);
+            using PrincipalContext ctx = new PrincipalContext(ContextType.Domain, serverIpOrDomain, optionalContainer, userName, pwd);
+            using UserPrincipal newUserP = new UserPrincipal(ctx);
             newUserP.Name = newUser.Name; //firstname
             newUserP.SamAccountName = newUser.SAMAccountName; // login name
             newUserP.EmailAddress = newUser.Email;

@@ -10,7 +10,7 @@ namespace System.DirectoryServices.AccountManagement
     // The value is the groupType flag that AD sets for the scope.
     public enum GroupScope { Local = 0x4 }
 
-    public class PrincipalContext
+    public class PrincipalContext : IDisposable
     {
         public PrincipalContext(ContextType contextType, string name, string container, string userName, string password)
         {
@@ -19,9 +19,11 @@ namespace System.DirectoryServices.AccountManagement
         }
 
         internal string Container { get; }
+
+        public void Dispose() { }
     }
 
-    public abstract class Principal
+    public abstract class Principal : IDisposable
     {
         private readonly PrincipalContext context;
 
@@ -33,6 +35,8 @@ namespace System.DirectoryServices.AccountManagement
         public string Name { get; set; }
         public string SamAccountName { get; set; }
         public string Description { get; set; }
+
+        public void Dispose() { }
 
         // Adds CN=Name under the context's container with these attributes and the common ones; empty ones are left out.
         protected void Save(Dictionary<string, object> attributes)

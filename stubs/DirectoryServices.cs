@@ -16,7 +16,7 @@ namespace System.DirectoryServices
     public enum SearchScope { Base, OneLevel, Subtree }
 
     // LDAP://host/DN, LDAP://host or LDAP://DN.
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
         private readonly string host, userName, password;
         private string dn;
@@ -92,6 +92,8 @@ namespace System.DirectoryServices
 
         public void Close() { }
 
+        public void Dispose() { }
+
         public static bool Exists(string path)
         {
             return InMemoryDirectory.Find(new DirectoryEntry(path).DN) != null;
@@ -162,9 +164,11 @@ namespace System.DirectoryServices
         }
     }
 
-    public class SearchResultCollection : ReadOnlyCollection<SearchResult>
+    public class SearchResultCollection : ReadOnlyCollection<SearchResult>, IDisposable
     {
         internal SearchResultCollection(IList<SearchResult> results) : base(results) { }
+
+        public void Dispose() { }
     }
 
     public class SearchResult
