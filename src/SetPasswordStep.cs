@@ -44,7 +44,7 @@ namespace ActiveDirectory
                 {
                     log.LogWarn("AD password reset for user {0} did not succeed.", casedUserName);
 
-                    return new ResultData("Failed");
+                    return new ResultData("Failed", new Dictionary<string, object> { { "Error Message", "Password reset did not succeed for this user." } });
                 }
             }
             else
