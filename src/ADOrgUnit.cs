@@ -8,11 +8,11 @@ namespace ActiveDirectory
     {
         public ADOrgUnit() { }
 
-        public ADOrgUnit(SearchResult x)
-            : base(x)
+        public ADOrgUnit(SearchResult adSearchResult)
+            : base(adSearchResult)
         {
-            this.WhenCreated = ActiveDirectoryMethods.GetPropertyFromSearchResult(x, "whencreated");
-            this.OU = ActiveDirectoryMethods.GetPropertyFromSearchResult(x, "ou");
+            this.WhenCreated = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "whencreated");
+            this.OU = ActiveDirectoryMethods.GetPropertyFromSearchResult(adSearchResult, "ou");
         }
 
         [DataMember]

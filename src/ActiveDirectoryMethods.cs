@@ -111,10 +111,10 @@ namespace ActiveDirectory
             }
         }
 
-        public static string GetPropertyFromSearchResult(SearchResult x, string propertyName)
+        public static string GetPropertyFromSearchResult(SearchResult adSearchResult, string propertyName)
         {
-            if (x.Properties.Contains(propertyName))
-                return x.Properties[propertyName][0].ToString();
+            if (adSearchResult.Properties.Contains(propertyName))
+                return adSearchResult.Properties[propertyName][0].ToString();
             else
                 return string.Empty;
         }

@@ -60,8 +60,8 @@ namespace ActiveDirectory
             searcher.Filter = string.Format("(&(objectCategory=person)(anr={0}))", EscapeFilterValue(userName));
             SetupSearcherPropertiesForUser(searcher);
             using SearchResultCollection results = searcher.FindAll();
-            foreach (SearchResult var in results)
-                result.Add(new ADUser(var));
+            foreach (SearchResult sr in results)
+                result.Add(new ADUser(sr));
             return result.ToArray();
         }
 
@@ -71,8 +71,8 @@ namespace ActiveDirectory
             searcher.Filter = string.Format("(&(objectCategory=person)({0}={1}))", propertyName, EscapeFilterValue(propertyValue));
             SetupSearcherPropertiesForUser(searcher);
             using SearchResultCollection results = searcher.FindAll();
-            foreach (SearchResult var in results)
-                result.Add(new ADUser(var));
+            foreach (SearchResult sr in results)
+                result.Add(new ADUser(sr));
             return result.ToArray();
         }
 
@@ -135,8 +135,8 @@ namespace ActiveDirectory
             searcher.Filter = "(objectCategory=user)";
             SetupSearcherPropertiesForUser(searcher);
             using SearchResultCollection results = searcher.FindAll();
-            foreach (SearchResult var in results)
-                result.Add(new ADUser(var));
+            foreach (SearchResult sr in results)
+                result.Add(new ADUser(sr));
             return result.ToArray();
         }
     }
