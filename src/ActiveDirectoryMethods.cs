@@ -54,12 +54,7 @@ namespace ActiveDirectory
 
         public static bool Exists(string objectPath)
         {
-            bool found = false;
-
-            if (DirectoryEntry.Exists("LDAP://" + objectPath))
-                found = true;
-
-            return found;
+            return DirectoryEntry.Exists("LDAP://" + objectPath);
         }
 
         #endregion
@@ -100,8 +95,7 @@ namespace ActiveDirectory
 
                 foreach (SearchResult sr in resultsHolder)
                 {
-                    ADOrgUnit tmpdseOrgUnitInfo = new ADOrgUnit(sr);
-                    resultingADOrgUnits.Add(tmpdseOrgUnitInfo);
+                    resultingADOrgUnits.Add(new ADOrgUnit(sr));
                 }
                 return resultingADOrgUnits.ToArray();
             }
